@@ -1,4 +1,3 @@
-using FenbeZa.ServiceModels.User;
 using System;
 
 namespace DorsaNo.Helpers

@@ -16,9 +16,9 @@ namespace DorsaNo.Helpers
 
             foreach (MediaItem item in onlineItems)
             {
-                // Only image items are kept; every other media type is skipped, so the result can
-                // be shorter than the input or empty.
-                if(item.Type != MediaType.Image)
+                // Only audio items (tracks) are kept; every other media type is skipped, so the
+                // result can be shorter than the input or empty.
+                if(item.Type != MediaType.Audio)
                 {
                     continue;
                 }

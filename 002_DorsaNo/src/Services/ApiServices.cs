@@ -1,4 +1,3 @@
-using FenbeZa.ServiceModels.Feed;
 using System;
 using DorsaNo.Models;
 using System.Threading.Tasks;
@@ -17,7 +16,7 @@ namespace DorsaNo.Services
     {
         private readonly string _apiKey = "YOUR_API_KEY";
         
-        public static readonly string BaseUrl = "https://api.sample-host.example";
+        public static readonly string BaseUrl = Environment.GetEnvironmentVariable("DORSANO_API_URL") ?? "https://api.sample-host.example";
 
 
         public ApiServices()

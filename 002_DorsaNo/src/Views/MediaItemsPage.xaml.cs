@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using DorsaNo.Downloader;
 using DorsaNo.Downloader.Interfaces;
 using DorsaNo.Helpers;
-using DorsaNo.Helpers.Toast;
 using DorsaNo.Models;
 using DorsaNo.ViewModels;
 using Plugin.MediaManager;
@@ -436,14 +435,15 @@ namespace DorsaNo.Views
                         x = vm.MediaItems.Count - 1;
 
                     // If no track in the list is downloaded and the current one is not either,
-                    // this condition never holds and the loop does not end.
+                    // this condition never holds, and the search ends with null once it is back
+                    // at the current index.
                     if (!vm.MediaItems[x].DownloadRequired)
                     {
                         stillSearching = false;
                         return x;
                     }
                 }
-                while (stillSearching);
+                while (stillSearching && x != currentIndex);
             }
 
             return null;
@@ -477,7 +477,7 @@ namespace DorsaNo.Views
                         return x;
                     }
                 }
-                while (stillSearching);
+                while (stillSearching && x != currentIndex);
             }
 
             return null;
