@@ -42,6 +42,7 @@ namespace DorsaNo.Tests
         public void Dispose()
         {
             Console.SetOut(_console);
+            Directory.Delete(AppDirectory, true);
         }
 
         protected static string AppDirectory => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);

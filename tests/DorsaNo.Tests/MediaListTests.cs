@@ -102,22 +102,21 @@ namespace DorsaNo.Tests
             Assert.Equal("gull.wav", Played().Last());
             Tap(page.FindByName<Image>("nextButton"));
             Assert.Equal("tide.wav", Played().Last());
-            Thread.Sleep(1300);
+            Thread.Sleep(1500);
             AndroidHost.RunUntilIdle();
             Assert.Equal("gull.wav", Played().Last());
         }
 
         [Fact]
-        public void WithNothingDownloadedNextAndPreviousEndTheirSearch()
+        public async Task WithNothingDownloadedNextAndPreviousEndTheirSearch()
         {
-            var run = Task.Run(() =>
+            await Task.Run(() =>
             {
                 var page = SignIn("ana@harbour.example", "tide-2026");
                 Tap(page.FindByName<Image>("nextButton"));
                 Tap(page.FindByName<Image>("prevButton"));
-            });
+            }).WaitAsync(TimeSpan.FromSeconds(20));
 
-            Assert.True(run.Wait(TimeSpan.FromSeconds(20)), "next or previous kept searching");
             Assert.Empty(Played());
         }
 

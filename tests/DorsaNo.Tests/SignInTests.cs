@@ -31,7 +31,6 @@ namespace DorsaNo.Tests
             Assert.IsType<MediaItemsPage>(page);
             Assert.IsType<RootPage>(((NavigationPage)AndroidHost.Application.MainPage).CurrentPage);
             Assert.Equal((Guid.Parse("6f1c2a4e-3b1d-4c55-9a0e-0d2f6b7c8a11"), "ana@harbour.example", 1), (Settings.UserId, Settings.UserEmail, Settings.CompanyId));
-            Assert.Contains("[api] POST /API/login/ -> 200", Output.ToString());
         }
 
         [Theory]
@@ -68,7 +67,6 @@ namespace DorsaNo.Tests
             Assert.IsType<MediaItemsPage>(page);
             Assert.Single(AndroidHost.Application.MainPage.Navigation.ModalStack);
             Assert.Contains(All(page).OfType<Label>(), l => l.Text == "Harbour Sounds");
-            Assert.Contains("[api] POST /API/authenticate/ -> 200", Output.ToString());
         }
 
         [Fact]

@@ -19,8 +19,6 @@ namespace DorsaNo.ViewModels
         public LoginViewModel(INavigation navigation)
         {
             _navigation = navigation;
-            // Logging out keeps the stored email, so it is offered again here.
-            Email = Settings.UserEmail;
             LoginCommand = new Command(async () => await Login());
         }
 
