@@ -1,7 +1,9 @@
 // Stand-in for Plugin.MediaManager, the phone's media player (not served here). Playing a
 // file:// address takes as long as the track (its length read with TagLibSharp), then raises
 // MediaFinished on the SynchronizationContext that Play was called on; Stop, or another Play,
-// ends it first. Each play and stop is written to standard output, since there is no speaker.
+// ends it first. Pause keeps what is left of the track, and PlayPause plays that (or, after a Stop,
+// the last file from its start). Each play, pause, resume and stop is written to standard output,
+// since there is no speaker.
 using System;
 using System.IO;
 using System.Threading;
@@ -22,6 +24,8 @@ namespace Plugin.MediaManager.Abstractions
     {
         event EventHandler<MediaFinishedEventArgs> MediaFinished;
         Task Play(string url);
+        Task Pause();
+        Task PlayPause();
         Task Stop();
     }
 }
@@ -39,6 +43,10 @@ namespace Plugin.MediaManager
     public class MediaManagerImplementation : IMediaManager
     {
         CancellationTokenSource _playing;
+        string _url;
+        TimeSpan _remaining;
+        DateTime _started;
+        bool _paused;
 
         public event EventHandler<MediaFinishedEventArgs> MediaFinished;
 
@@ -59,15 +67,38 @@ namespace Plugin.MediaManager
             }
 
             Console.WriteLine($"[player] play {url} ({length.TotalSeconds:0.#} s)");
-            var playing = _playing = new CancellationTokenSource();
-            var context = SynchronizationContext.Current ?? new SynchronizationContext();
-            Task.Delay(length, playing.Token).ContinueWith(t =>
+            _url = url;
+            Run(length);
+            return Task.CompletedTask;
+        }
+
+        public Task Pause()
+        {
+            if (_playing != null)
             {
-                if (!t.IsCanceled)
-                {
-                    context.Post(_ => MediaFinished?.Invoke(this, new MediaFinishedEventArgs()), null);
-                }
-            });
+                _remaining -= DateTime.UtcNow - _started;
+                End();
+                _paused = true;
+                Console.WriteLine("[player] pause");
+            }
+
+            return Task.CompletedTask;
+        }
+
+        public Task PlayPause()
+        {
+            if (_playing != null)
+            {
+                return Pause();
+            }
+
+            if (!_paused)
+            {
+                return _url == null ? Task.CompletedTask : Play(_url);
+            }
+
+            Console.WriteLine($"[player] resume {_url} ({_remaining.TotalSeconds:0.#} s left)");
+            Run(_remaining);
             return Task.CompletedTask;
         }
 
@@ -78,10 +109,35 @@ namespace Plugin.MediaManager
             return Task.CompletedTask;
         }
 
+        void Run(TimeSpan length)
+        {
+            var playing = _playing = new CancellationTokenSource();
+            _paused = false;
+            _remaining = length;
+            _started = DateTime.UtcNow;
+            var context = SynchronizationContext.Current ?? new SynchronizationContext();
+            Task.Delay(length, playing.Token).ContinueWith(t =>
+            {
+                if (!t.IsCanceled)
+                {
+                    context.Post(_ =>
+                    {
+                        if (_playing == playing)
+                        {
+                            _playing = null;
+                        }
+
+                        MediaFinished?.Invoke(this, new MediaFinishedEventArgs());
+                    }, null);
+                }
+            });
+        }
+
         void End()
         {
             _playing?.Cancel();
             _playing = null;
+            _paused = false;
         }
     }
 }

@@ -58,6 +58,21 @@ namespace DorsaNo.Tests
         }
 
         [Fact]
+        public void ATrackTappedWhileItDownloadsIsNeitherDownloadedAgainNorPlayed()
+        {
+            SignIn("ana@harbour.example", "tide-2026");
+            var icon = All(Row(List, 1)).OfType<Image>().Single();
+
+            ((TapGestureRecognizer)icon.GestureRecognizers[0]).SendTapped(icon);
+            List.SelectedItem = Tracks[1];
+            AndroidHost.RunUntilIdle();
+
+            Assert.Empty(AndroidHost.Alerts);
+            Assert.DoesNotContain("[player]", Output.ToString());
+            Assert.True(File.Exists(Path.Combine(AppDirectory, "gull.wav")));
+        }
+
+        [Fact]
         public void AFailedDownloadAlertsAndSelectsTheLastTrackAgain()
         {
             var page = SignIn("ana@harbour.example", "tide-2026");
@@ -84,11 +99,12 @@ namespace DorsaNo.Tests
             Assert.Equal("roundedpausebutton.png", ((FileImageSource)play.Source).File);
 
             Tap(play);
-            Assert.EndsWith("[player] stop", Output.ToString().Trim());
+            Assert.EndsWith("[player] pause", Output.ToString().Trim());
             Assert.Equal("playbutton3.png", ((FileImageSource)play.Source).File);
 
             Tap(play);
-            Assert.Equal(new[] { "gull.wav", "gull.wav" }, Played());
+            Assert.Equal(new[] { "gull.wav" }, Played());
+            Assert.StartsWith("[player] resume", Output.ToString().Trim().Split('\n').Last());
         }
 
         [Fact]
@@ -145,6 +161,9 @@ namespace DorsaNo.Tests
 
             Assert.IsType<LoginPage>(AndroidHost.Screen);
             Assert.Equal((Guid.Empty, -1), (Settings.UserId, Settings.CompanyId));
+            AndroidHost.Application.MainPage.SendBackButtonPressed();
+            AndroidHost.RunUntilIdle();
+            Assert.IsType<LoginPage>(AndroidHost.Screen);
         }
 
         [Fact]
@@ -159,6 +178,10 @@ namespace DorsaNo.Tests
 
             Assert.IsType<LoginPage>(AndroidHost.Screen);
             Assert.False(LoginHelpers.IsLoggedIn());
+            Assert.Null(menu.SelectedItem);
+            AndroidHost.Application.MainPage.SendBackButtonPressed();
+            AndroidHost.RunUntilIdle();
+            Assert.IsType<LoginPage>(AndroidHost.Screen);
         }
     }
 }

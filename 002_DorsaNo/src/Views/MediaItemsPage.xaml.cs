@@ -134,9 +134,9 @@ namespace DorsaNo.Views
         /// </summary>
         private void SetLastTrackInfoInPlayer()
         {
-            // Setting SelectedItem from code raises ItemSelected; this flag makes that one event
-            // only clear the flag instead of stopping playback or starting a download.
-            _bypassItemSelected = true;
+            // Setting SelectedItem from code raises ItemSelected when it changes; this flag makes
+            // that one event only clear the flag instead of stopping playback or starting a download.
+            _bypassItemSelected = MediaListView.SelectedItem != _lastSelectedItem;
             MediaListView.SelectedItem = _lastSelectedItem;
             SetTrackInfoInPlayer(_lastSelectedItem);
         }
@@ -177,7 +177,8 @@ namespace DorsaNo.Views
                     }
                     _isInitialTrackSelection = false;
                 }
-                else
+                // A track still downloading is left to that download.
+                else if (!item.IsDownloading)
                 {
                     _lastSelectedItem = item;
                     // Cease playback of current track.
@@ -205,7 +206,7 @@ namespace DorsaNo.Views
         {
             _isDownloading = true;
 
-            if (item != null)
+            if (item != null && !item.IsDownloading)
             {
                 // Display loader on UI.
                 try
@@ -249,7 +250,8 @@ namespace DorsaNo.Views
                 }
                 catch (Exception)
                 {
-
+                    SetLastTrackInfoInPlayer();
+                    await DisplayAlert("Unable to download track", "An error occurred while downloading the track. Please try again.", "OK");
                 }
                 finally
                 {
@@ -322,7 +324,7 @@ namespace DorsaNo.Views
             LoginHelpers.FlagUserAsLoggedOut();
 
             // If a LoginPage is already on the stack it is popped back to; otherwise a new one is
-            // pushed, since this page may be the stack root.
+            // pushed and this page leaves the stack, so back cannot return to it.
             var loginPage = Navigation.NavigationStack.FirstOrDefault(p => p is LoginPage);
             if (loginPage != null)
             {
@@ -331,6 +333,7 @@ namespace DorsaNo.Views
             else
             {
                 await Navigation.PushAsync(new LoginPage());
+                Navigation.RemovePage(this);
             }
         }
 
@@ -388,15 +391,14 @@ namespace DorsaNo.Views
                 await CrossMediaManager.Current.Play(file);
             }
             else
-                await CrossMediaManager.Current.Play(file);
+                await CrossMediaManager.Current.PlayPause();
         }
 
         async Task Pause()
             {
-            // Pause stops playback rather than pausing, so Play on the same track goes through
-            // DoPlay with the same file again.
+            // The player keeps its position, so Play on the same track resumes it.
             IsPlaying = false;
-            await CrossMediaManager.Current.Stop();
+            await CrossMediaManager.Current.Pause();
             }
 
         /// <summary>

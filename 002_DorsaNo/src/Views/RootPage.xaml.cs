@@ -24,6 +24,8 @@ namespace DorsaNo.Views
 
             // Every menu item has to carry a Command, because it runs here with no null check.
             item.Command.Execute(null);
+            // Cleared so the same item raises ItemSelected when it is tapped again.
+            MasterPage.ListView.SelectedItem = null;
         }
     }
 }

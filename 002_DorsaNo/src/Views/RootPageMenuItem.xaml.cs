@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 
@@ -54,8 +55,11 @@ namespace DorsaNo.Views
                             LoginHelpers.FlagUserAsLoggedOut();
 
                             // Navigation stays null until RootPage sets OtherNavigation, so
-                            // tapping Logout before then fails here.
+                            // tapping Logout before then fails here. The signed-in page leaves the
+                            // stack, so back from the login page cannot return to it.
+                            var signedInPage = Navigation.NavigationStack.Last();
                             await Navigation.PushAsync(new LoginPage());
+                            Navigation.RemovePage(signedInPage);
                         })
                     }
                 });
