@@ -495,8 +495,8 @@ namespace DorsaNo.Views
             if (MediaListView.SelectedItem != null)
             {
                 var vm = (MediaItemViewModel)BindingContext;
-                var selectedIMediaItem = (MediaItemModel)MediaListView.SelectedItem;
-                var index = this.GetPrevMediaIndex(selectedIMediaItem);
+                var selectedMediaItem = (MediaItemModel)MediaListView.SelectedItem;
+                var index = this.GetPrevMediaIndex(selectedMediaItem);
 
                 if (index != null)
                 {
@@ -523,10 +523,10 @@ namespace DorsaNo.Views
         {
             if (MediaListView.SelectedItem != null)
             {
-                var _model = (MediaItemViewModel)BindingContext;
+                var vm = (MediaItemViewModel)BindingContext;
 
-                var selectedIMediaItem = (MediaItemModel)MediaListView.SelectedItem;
-                var index = GetNextMediaIndex(selectedIMediaItem);
+                var selectedMediaItem = (MediaItemModel)MediaListView.SelectedItem;
+                var index = GetNextMediaIndex(selectedMediaItem);
 
                 if (index != null)
                 {
@@ -535,11 +535,11 @@ namespace DorsaNo.Views
                         await CrossMediaManager.Current.Stop();
                         IsPlaying = false;
 
-                        var newItem = _model.MediaItems[index.Value];
+                        var newItem = vm.MediaItems[index.Value];
 
                         // The wrap-around search returned the current track, meaning no other
                         // track is downloaded, so playback just stops instead of replaying it.
-                        if (newItem == selectedIMediaItem)
+                        if (newItem == selectedMediaItem)
                         {
                             return;
                         }
